@@ -1,0 +1,9 @@
+using System;
+
+namespace Zenvorix.NostalgicPlayer.Agent.ModuleConverter.Mo3Converter.Containers;
+
+[Flags]
+internal enum HeaderFlag
+{
+    ModPlugMode = 0x10000,
+}

@@ -1,0 +1,7 @@
+namespace Zenvorix.NostalgicPlayer.Agent.ModuleConverter.Mo3Converter.Containers;
+
+internal enum ModuleType
+{
+    It,
+    Xm,
+}
