@@ -95,9 +95,9 @@ internal static class OpenMptExtensions
 
         SetMacro(config, 0, "FF");
         SetMacro(config, 1, "FC");
-        SetMacro(config, 3, $"9c n v");
-        SetMacro(config, 4, $"9c n 0");
-        SetMacro(config, 8, $"Cc p");
+        SetMacro(config, 3, "9c n v");
+        SetMacro(config, 4, "9c n 0");
+        SetMacro(config, 8, "Cc p");
         SetMacro(config, 9, "F0F000z");
 
         // Slots 0-8 are global, 9-24 SFX and 25-152 Zxx. These defaults fill only the first 16 Zxx
