@@ -112,7 +112,7 @@ internal static class OpenMptExtensions
         if (header.SfxMacros.Any(x => x != 0) || header.FixedMacros[1].Any(x => x != 0))
         {
             for (var i = 0; i < NumberOfSfxMacros; i++)
-                SetMacro(config, 9 + i, header.SfxMacros[i] != 0 ? $"F0F0{header.SfxMacros[i] - 1:X2}z" : string.Empty);
+                SetMacro(config, NumberOfGlobalMacros + i, header.SfxMacros[i] != 0 ? $"F0F0{header.SfxMacros[i] - 1:X2}z" : string.Empty);
 
             for (var i = 0; i < NumberOfZxxMacros; i++)
                 SetMacro(config, 25 + i, header.FixedMacros[1][i] != 0 ? $"F0F0{header.FixedMacros[1][i] - 1:X2}{header.FixedMacros[0][i]:X2}" : string.Empty);
